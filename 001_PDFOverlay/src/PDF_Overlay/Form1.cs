@@ -26,7 +26,7 @@ namespace PDF_Overlay
         /// <summary>로그인 사용자 ID. 포인트 조회도 이 ID 사용.</summary>
         private readonly string _loggedInUserId;
         private int? _currentUserPoints;
-        private const string SERVER_URL = "http://203.0.113.10:3099";
+        private static string SERVER_URL => Properties.Settings.Default.ServerUrl;
 
         /// <summary>오버레이 실행 시 파일 인덱스별 설정 패널에 저장</summary>
         private sealed class PerOverlaySettings
