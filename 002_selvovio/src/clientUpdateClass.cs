@@ -198,7 +198,7 @@ namespace selvovio
                         ListContainsIgnoreCase(excludeFileNames, entryTopLevelName)) continue;
 
                     string destinationPath = Path.GetFullPath(Path.Combine(stagingDir, entry.FullName));
-                    bool pathOk = destinationPath.StartsWith(stagingFullPath + "\\", StringComparison.OrdinalIgnoreCase) ||
+                    bool pathOk = destinationPath.StartsWith(stagingFullPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) ||
                                   string.Equals(destinationPath, stagingFullPath, StringComparison.OrdinalIgnoreCase);
                     if (!pathOk) throw new InvalidDataException("ZIP 경로가 올바르지 않습니다: " + entry.FullName);
 
@@ -286,7 +286,7 @@ namespace selvovio
 
             foreach (string sourceFile in stagedFiles)
             {
-                string relativePath = sourceFile.Substring(stagingDir.Length).TrimStart('\\');
+                string relativePath = sourceFile.Substring(stagingDir.Length).TrimStart(Path.DirectorySeparatorChar);
                 string targetPath = Path.Combine(appDir, relativePath);
                 string targetDir = Path.GetDirectoryName(targetPath);
                 if (!string.IsNullOrEmpty(targetDir)) Directory.CreateDirectory(targetDir);
@@ -366,13 +366,13 @@ namespace selvovio
             string[] dirs = Directory.GetDirectories(sourceDir, "*", SearchOption.AllDirectories);
             for (int i = 0; i < dirs.Length; i++)
             {
-                string relative = dirs[i].Substring(sourceDir.Length).TrimStart('\\');
+                string relative = dirs[i].Substring(sourceDir.Length).TrimStart(Path.DirectorySeparatorChar);
                 Directory.CreateDirectory(Path.Combine(destinationDir, relative));
             }
             string[] files = Directory.GetFiles(sourceDir, "*", SearchOption.AllDirectories);
             for (int i = 0; i < files.Length; i++)
             {
-                string relative = files[i].Substring(sourceDir.Length).TrimStart('\\');
+                string relative = files[i].Substring(sourceDir.Length).TrimStart(Path.DirectorySeparatorChar);
                 string targetPath = Path.Combine(destinationDir, relative);
                 string targetDir = Path.GetDirectoryName(targetPath);
                 if (!string.IsNullOrEmpty(targetDir)) Directory.CreateDirectory(targetDir);
