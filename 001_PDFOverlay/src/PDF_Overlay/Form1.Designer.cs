@@ -257,7 +257,7 @@ namespace PDF_Overlay
             this.dgvOverlays.Size = new System.Drawing.Size(638, 239);
             this.dgvOverlays.TabIndex = 0;
             this.dgvOverlays.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.DgvOverlays_CellEndEdit);
-            this.dgvOverlays.CellMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.DgvOverlays_CellMouseClick);
+            this.dgvOverlays.ColumnHeaderMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.DgvOverlays_CellMouseClick);
             this.dgvOverlays.CellPainting += new System.Windows.Forms.DataGridViewCellPaintingEventHandler(this.DgvOverlays_CellPainting);
             this.dgvOverlays.CurrentCellDirtyStateChanged += new System.EventHandler(this.DgvOverlays_CurrentCellDirtyStateChanged);
             this.dgvOverlays.SelectionChanged += new System.EventHandler(this.DgvOverlays_SelectionChanged);

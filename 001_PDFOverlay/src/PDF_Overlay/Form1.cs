@@ -847,11 +847,7 @@ namespace PDF_Overlay
                     previewMs.CopyTo(fs);
                 }
 
-                Process.Start(new ProcessStartInfo
-                {
-                    FileName = previewFilePath,
-                    UseShellExecute = true
-                });
+                OpenWithDefaultProgram(previewFilePath);
             }
             catch (Exception ex)
             {
@@ -997,16 +993,29 @@ namespace PDF_Overlay
             }
             try
             {
-                Process.Start(new ProcessStartInfo
-                {
-                    FileName = pdfPath,
-                    UseShellExecute = true
-                });
+                OpenWithDefaultProgram(pdfPath);
             }
             catch (Exception ex)
             {
                 MessageBox.Show("저장된 PDF를 기본 프로그램으로 열 수 없습니다.\n" + ex.Message, "파일 열기", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
+        }
+
+        /// <summary>
+        /// 파일·주소를 기본 프로그램으로 엽니다. Mono의 셸 실행은 리눅스에서 xdg-open을 찾고도 실행하지 않으므로 직접 실행합니다.
+        /// </summary>
+        private static void OpenWithDefaultProgram(string target)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
+                return;
+            }
+            Process.Start(new ProcessStartInfo
+            {
+                FileName = target,
+                UseShellExecute = true
+            });
         }
 
         private int CalculateRequiredPoints(List<OverlayItem> overlays)
@@ -1462,11 +1471,7 @@ namespace PDF_Overlay
         {
             try
             {
-                Process.Start(new ProcessStartInfo
-                {
-                    FileName = "https://vendor-home.example",
-                    UseShellExecute = true
-                });
+                OpenWithDefaultProgram("https://vendor-home.example");
             }
             catch (Exception ex)
             {
