@@ -92,7 +92,7 @@ namespace PDF_Overlay.Tests
         }
 
         [Fact]
-        public void UpdateButton_NewerAsksToUpdate_SameVersionSaysCurrent()
+        public void UpdateButton_NewerAsks_SameSaysCurrent_NoneWarns()
         {
             string releases = Path.Combine(TestServer.Releases, Form1.app_name);
             if (Directory.Exists(releases)) Directory.Delete(releases, true);
@@ -110,6 +110,11 @@ namespace PDF_Overlay.Tests
                     Ui.Find<Button>(form, "btnUpdate").PerformClick();
                     Ui.PumpUntil(() => dialogs.Messages.Count == 2);
                     Assert.EndsWith("현재 최신 버전을 사용 중입니다.", dialogs.Last);
+
+                    Directory.Delete(releases, true);
+                    Ui.Find<Button>(form, "btnUpdate").PerformClick();
+                    Ui.PumpUntil(() => dialogs.Messages.Count == 3);
+                    Assert.StartsWith("업데이트 서버에 연결할 수 없거나, 버전 정보를 가져오지 못했습니다.", dialogs.Last);
                 }
             });
         }
