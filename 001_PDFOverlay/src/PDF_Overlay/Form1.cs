@@ -1683,7 +1683,7 @@ namespace PDF_Overlay
                     MessageBoxIcon.Error);
                 if (result == DialogResult.Yes)
                 {
-                    try { Process.Start(new ProcessStartInfo { FileName = "https://www.vendor-download.example/", UseShellExecute = true }); } catch { }
+                    try { OpenWithDefaultProgram("https://www.vendor-download.example/"); } catch { }
                 }
             }
         }
