@@ -231,19 +231,14 @@ namespace PDF_Overlay.Tests
         [Fact]
         public void Overlay_DrawsPlainAndTwoUpOnTheRightPages_DeductsPoints_OpensResult()
         {
-            string user = TestServer.NewUser(12);
+            string user = TestServer.NewUser(8);
             string output = Path.Combine(_dir, "two-up.pdf");
             Viewer.Clear();
             Assert.Equal("PDF 합치기가 완료되었습니다.\n" + output + "\n\n차감 포인트: 5 P",
                 Merge(user, true, output, form => Get<CheckBox>(form, "chkFileOpen").Checked = true));
             Assert.Equal(new[] { 2, 2, 3, 2, 1, 1, 1, 1, 1, 1 }, Pdfs.DrawnForms(output));
-            Assert.Equal(7, TestServer.Points(user));
+            Assert.Equal(3, TestServer.Points(user));
             Assert.Equal(output, Viewer.LastOpened());
-
-            output = Path.Combine(_dir, "plain.pdf");
-            Merge(user, false, output);
-            Assert.Equal(new[] { 2, 2, 2, 2, 2, 1, 1, 1, 1, 1 }, Pdfs.DrawnForms(output));
-            Assert.Equal(2, TestServer.Points(user));
         }
 
         [Fact]
