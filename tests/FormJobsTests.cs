@@ -30,6 +30,15 @@ namespace PDF_Overlay.Tests
             }
         }
 
+        /// <summary>행을 마우스로 누릅니다. Mono는 위쪽 행을 누르면 SelectionChanged를 두 번(옛 행과 함께, 다음엔 홀로) 일으킵니다.</summary>
+        private static void ClickRow(DataGridView grid, int row)
+        {
+            var cell = grid.GetCellDisplayRectangle(grid.Columns["colFileName"].Index, row, false);
+            var at = new MouseEventArgs(MouseButtons.Left, 1, cell.Left + cell.Width / 2, cell.Top + cell.Height / 2, 0);
+            Ui.Raise(grid, "OnMouseDown", at);
+            Ui.Raise(grid, "OnMouseUp", at);
+        }
+
         [Fact]
         public void BasePdf_DroppedShowsNameAndPages_EnablesButtons_NonPdfIgnored()
         {
@@ -83,16 +92,19 @@ namespace PDF_Overlay.Tests
                     decimal defaultTop = top.Value;
                     Ui.Drop(grid, Pdfs.Make(1, _dir, "a"), Pdfs.Make(1, _dir, "b"));
 
-                    Ui.Select(grid, 0);
+                    ClickRow(grid, 0);
                     top.Value = 7;
                     ratio.Checked = !ratio.Checked;
                     anchor.SelectedIndex = 0;
 
-                    Ui.Select(grid, 1);
+                    ClickRow(grid, 1);
                     Assert.Equal((defaultTop, false, 1), (top.Value, ratio.Checked, anchor.SelectedIndex));
 
-                    Ui.Select(grid, 0);
+                    ClickRow(grid, 0);
                     Assert.Equal((7m, true, 0), (top.Value, ratio.Checked, anchor.SelectedIndex));
+
+                    ClickRow(grid, 1);
+                    Assert.Equal((defaultTop, false, 1), (top.Value, ratio.Checked, anchor.SelectedIndex));
                 }
             });
         }

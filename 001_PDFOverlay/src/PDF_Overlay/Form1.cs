@@ -305,6 +305,11 @@ namespace PDF_Overlay
             {
                 return;
             }
+            // Mono는 위쪽 행을 누르면 옛 행과 함께 선택된 채로 먼저 알리므로, 수정키 없는 다중 선택은 건너뜁니다.
+            if (dgvOverlays.SelectedRows.Count > 1 && ModifierKeys == Keys.None)
+            {
+                return;
+            }
 
             FlushPerOverlayPanelToBoundRows();
 
