@@ -206,7 +206,7 @@ namespace PDF_Overlay.Tests
         }
 
         /// <summary>베이스 10쪽 위에 a(2쪽, 1쪽부터)와 b(3쪽, 3쪽부터)를 올리고 오버레이를 누릅니다. 끝에 뜬 메시지를 돌려줍니다.</summary>
-        private string Merge(string userId, bool twoUpB, string output, Action<Form1> before = null)
+        private string Merge(string userId, bool twoUpB, string output, Action<Form1> before = null, Action<Form1> after = null)
         {
             string message = null;
             Ui.Run(() =>
@@ -216,11 +216,12 @@ namespace PDF_Overlay.Tests
                 {
                     Ui.Drop(Get<Panel>(form, "panelBase"), Pdfs.Make(10, _dir, "base"));
                     Ui.Drop(Ui.Grid(form), Pdfs.Make(2, _dir, "a"), Pdfs.Make(3, _dir, "b"));
-                    if (twoUpB) ClickTwoUp(Ui.Grid(form), 1);
                     before?.Invoke(form);
+                    if (twoUpB) ClickTwoUp(Ui.Grid(form), 1);
                     Click(form, "btnMerge");
                     Ui.PumpUntil(() => dialogs.Messages.Count == 1);
                     message = dialogs.Last;
+                    after?.Invoke(form);
                 }
             });
             return message;
@@ -247,7 +248,17 @@ namespace PDF_Overlay.Tests
             string output = Path.Combine(_dir, "two-up.pdf");
             Viewer.Clear();
             Assert.Equal("PDF 합치기가 완료되었습니다.\n" + output + "\n\n차감 포인트: 5 P",
-                Merge(user, true, output, form => Get<CheckBox>(form, "chkFileOpen").Checked = true));
+                Merge(user, true, output, form =>
+                {
+                    Get<CheckBox>(form, "chkFileOpen").Checked = true;
+                    ClickRow(Ui.Grid(form), 0);
+                    Get<NumericUpDown>(form, "nudNupMarginTop").Value = 7;
+                    ClickRow(Ui.Grid(form), 1);
+                }, form =>
+                {
+                    ClickRow(Ui.Grid(form), 0);
+                    Assert.Equal(7m, Get<NumericUpDown>(form, "nudNupMarginTop").Value);
+                }));
             Assert.Equal(new[] { 2, 2, 3, 2, 1, 1, 1, 1, 1, 1 }, Pdfs.DrawnForms(output));
             Assert.Equal(3, TestServer.Points(user));
             Assert.Equal(output, Viewer.LastOpened());

@@ -886,7 +886,6 @@ namespace PDF_Overlay
                     if (!int.TryParse(pageVal, out int startPage) || startPage < 1)
                         startPage = 1;
                     var dr = EnsureRowData(row);
-                    dr.Settings = CapturePerOverlaySettingsFromRow(row);
                     overlays.Add(new OverlayItem
                     {
                         Path = path,
