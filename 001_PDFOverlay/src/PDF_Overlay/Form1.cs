@@ -948,10 +948,19 @@ namespace PDF_Overlay
 
                 try
                 {
-                    MergePdfs(
-                        _basePdfPath,
-                        overlays,
-                        saveDialog.FileName);
+                    // 진행 표시의 DoEvents 동안 클릭·목록 편집·닫기가 끼어들지 않도록 창을 잠급니다.
+                    Enabled = false;
+                    try
+                    {
+                        MergePdfs(
+                            _basePdfPath,
+                            overlays,
+                            saveDialog.FileName);
+                    }
+                    finally
+                    {
+                        Enabled = true;
+                    }
 
                     if (requiredPoints > 0)
                     {
