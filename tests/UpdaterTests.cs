@@ -81,6 +81,23 @@ namespace PDF_Overlay.Tests
         }
 
         [Fact]
+        public async Task Update_ListOrBackedUpFileLocked_ThrowsAndLeavesFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "data"));
+            File.WriteAllText(Path.Combine(_dir, "data", "a.txt"), "mine");
+            var before = Folder();
+            foreach (string locked in new[] { "update_none.list", Path.Combine("data", "a.txt") })
+            {
+                using (File.Open(Path.Combine(_dir, locked), FileMode.Open, FileAccess.Read, FileShare.None))
+                using (var updater = NewUpdater("1.0.0"))
+                {
+                    await Assert.ThrowsAnyAsync<Exception>(() => updater.CheckAndUpdateAsync(info => true));
+                }
+                Assert.Equal(before, Folder());
+            }
+        }
+
+        [Fact]
         public async Task Update_UpToDate_ReturnsFalseAndChangesNothing()
         {
             var before = Folder();

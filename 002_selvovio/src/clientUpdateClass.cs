@@ -178,8 +178,9 @@ namespace selvovio
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new IOException("제외 목록(update_none.list)을 읽을 수 없어 업데이트를 중단합니다: " + ex.Message, ex);
             }
         }
 
@@ -498,6 +499,7 @@ namespace selvovio
             excludeFileNames.Add("update_none.list");
             excludeFileNames.Add(Path.GetFileName(_logFilePath));
             LoadExcludeList(appDir, excludeFileNames, excludeDirNames);
+            bool backupDone = false;
 
             try
             {
@@ -509,6 +511,7 @@ namespace selvovio
 
                 RaiseStatus("기존 버전을 백업 중입니다...");
                 BackupCurrentVersion(appDir, backupDir, excludeFileNames, excludeDirNames);
+                backupDone = true;
                 RaiseStatus("새 버전 파일 적용 중입니다...");
                 ApplyStagedFiles(appDir, stagingDir, excludeFileNames, excludeDirNames);
                 WriteLog(string.Format("staging 파일 {0}개를 적용했습니다.", extractedCount));
@@ -516,7 +519,7 @@ namespace selvovio
             catch (Exception ex)
             {
                 WriteLog("[오류] 업데이트 적용 실패: " + ex.Message);
-                if (Directory.Exists(backupDir))
+                if (backupDone)
                 {
                     RaiseStatus("업데이트 실패. 백업 복구 중입니다...");
                     RestoreBackup(appDir, backupDir, excludeFileNames, excludeDirNames);
@@ -599,8 +602,9 @@ namespace selvovio
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new IOException("제외 목록(update_none.list)을 읽을 수 없어 업데이트를 중단합니다: " + ex.Message, ex);
                 }
             }
 
