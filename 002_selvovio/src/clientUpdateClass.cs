@@ -194,7 +194,7 @@ namespace selvovio
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
-                    string entryTopLevelName = Path.GetFileName(entry.FullName.TrimEnd('\\', '/'));
+                    string entryTopLevelName = entry.FullName.TrimEnd('\\', '/').Split('\\', '/')[0];
                     if (!string.IsNullOrEmpty(entryTopLevelName) &&
                         ListContainsIgnoreCase(excludeFileNames, entryTopLevelName)) continue;
 
