@@ -20,7 +20,7 @@ namespace PDF_Overlay
             this.splitContainerTop = new System.Windows.Forms.SplitContainer();
             this.pnlUserInfo = new System.Windows.Forms.Panel();
             this.btnUpdate = new System.Windows.Forms.Button();
-            this.btnHompage = new System.Windows.Forms.Button();
+            this.btnHomepage = new System.Windows.Forms.Button();
             this.lblUserId = new System.Windows.Forms.Label();
             this.lblPoint = new System.Windows.Forms.Label();
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
@@ -72,7 +72,7 @@ namespace PDF_Overlay
             this.btnMoveDown = new System.Windows.Forms.Button();
             this.btnMoveUp = new System.Windows.Forms.Button();
             this.chkFileOpen = new System.Windows.Forms.CheckBox();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btnReset = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.splitContainerTop)).BeginInit();
             this.splitContainerTop.Panel1.SuspendLayout();
             this.splitContainerTop.Panel2.SuspendLayout();
@@ -116,9 +116,9 @@ namespace PDF_Overlay
             // pnlUserInfo
             // 
             this.pnlUserInfo.BackColor = System.Drawing.Color.LightSteelBlue;
-            this.pnlUserInfo.Controls.Add(this.button1);
+            this.pnlUserInfo.Controls.Add(this.btnReset);
             this.pnlUserInfo.Controls.Add(this.btnUpdate);
-            this.pnlUserInfo.Controls.Add(this.btnHompage);
+            this.pnlUserInfo.Controls.Add(this.btnHomepage);
             this.pnlUserInfo.Controls.Add(this.lblUserId);
             this.pnlUserInfo.Controls.Add(this.lblPoint);
             this.pnlUserInfo.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -138,17 +138,17 @@ namespace PDF_Overlay
             this.btnUpdate.UseVisualStyleBackColor = true;
             this.btnUpdate.Click += new System.EventHandler(this.btnUpdate_Click);
             // 
-            // btnHompage
+            // btnHomepage
             // 
-            this.btnHompage.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnHompage.BackColor = System.Drawing.Color.Aqua;
-            this.btnHompage.Location = new System.Drawing.Point(563, 12);
-            this.btnHompage.Name = "btnHompage";
-            this.btnHompage.Size = new System.Drawing.Size(75, 38);
-            this.btnHompage.TabIndex = 7;
-            this.btnHompage.Text = "홈페이지";
-            this.btnHompage.UseVisualStyleBackColor = false;
-            this.btnHompage.Click += new System.EventHandler(this.btnHompage_Click);
+            this.btnHomepage.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnHomepage.BackColor = System.Drawing.Color.Aqua;
+            this.btnHomepage.Location = new System.Drawing.Point(563, 12);
+            this.btnHomepage.Name = "btnHomepage";
+            this.btnHomepage.Size = new System.Drawing.Size(75, 38);
+            this.btnHomepage.TabIndex = 7;
+            this.btnHomepage.Text = "홈페이지";
+            this.btnHomepage.UseVisualStyleBackColor = false;
+            this.btnHomepage.Click += new System.EventHandler(this.btnHomepage_Click);
             // 
             // lblUserId
             // 
@@ -724,15 +724,15 @@ namespace PDF_Overlay
             this.chkFileOpen.Text = "완료 후 PDF 열기";
             this.chkFileOpen.UseVisualStyleBackColor = true;
             // 
-            // button1
+            // btnReset
             // 
-            this.button1.Location = new System.Drawing.Point(401, 12);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 36);
-            this.button1.TabIndex = 9;
-            this.button1.Text = "초기화";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnReset.Location = new System.Drawing.Point(401, 12);
+            this.btnReset.Name = "btnReset";
+            this.btnReset.Size = new System.Drawing.Size(75, 36);
+            this.btnReset.TabIndex = 9;
+            this.btnReset.Text = "초기화";
+            this.btnReset.UseVisualStyleBackColor = true;
+            this.btnReset.Click += new System.EventHandler(this.btnReset_Click);
             // 
             // Form1
             // 
@@ -824,7 +824,7 @@ namespace PDF_Overlay
         private System.Windows.Forms.NumericUpDown nudNupMarginRight;
         private System.Windows.Forms.Label lblNupGap;
         private System.Windows.Forms.NumericUpDown nudNupGap;
-        private System.Windows.Forms.Button btnHompage;
+        private System.Windows.Forms.Button btnHomepage;
         private System.Windows.Forms.ProgressBar prgOverlayFiles;
         private System.Windows.Forms.Button btnUpdate;
         private System.Windows.Forms.CheckBox chkDrawLine;
@@ -833,6 +833,6 @@ namespace PDF_Overlay
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Button btn_calcBlankPage;
         private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btnReset;
     }
 }

@@ -1480,7 +1480,7 @@ namespace PDF_Overlay
             }
         }
 
-        private void btnHompage_Click(object sender, EventArgs e)
+        private void btnHomepage_Click(object sender, EventArgs e)
         {
             try
             {
@@ -1709,7 +1709,7 @@ namespace PDF_Overlay
             await CheckForUpdates();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnReset_Click(object sender, EventArgs e)
         {
             _suppressOverlayPanelSync = true;
             try

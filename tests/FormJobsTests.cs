@@ -281,7 +281,7 @@ namespace PDF_Overlay.Tests
                     Get<CheckBox>(form, "chkDrawLine").Checked = true;
                     Get<ComboBox>(form, "cmbAnchor").SelectedIndex = 0;
 
-                    Click(form, "button1");
+                    Click(form, "btnReset");
                     Assert.All(new[] { "nudNupMarginTop", "nudNupMarginBottom", "nudNupMarginLeft", "nudNupMarginRight", "nudNupGap", "nudOffsetHorizontal", "nudOffsetVertical" },
                         name => Assert.Equal(0, Get<NumericUpDown>(form, name).Value));
                     Assert.Equal(100, Get<NumericUpDown>(form, "nudScalePercent").Value);
@@ -301,7 +301,7 @@ namespace PDF_Overlay.Tests
                 using (var form = Ui.StartForm(null))
                 {
                     Viewer.Clear();
-                    Click(form, "btnHompage");
+                    Click(form, "btnHomepage");
                     Assert.Equal("https://vendor-home.example", Viewer.LastOpened());
                 }
             });
