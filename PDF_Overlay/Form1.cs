@@ -1621,19 +1621,16 @@ namespace PDF_Overlay
                 }
                 return latestVersion;
             }
-            catch (TaskCanceledException ex)
+            catch (TaskCanceledException)
             {
-                _ = ex.InnerException;
                 return null;
             }
-            catch (HttpRequestException ex)
+            catch (HttpRequestException)
             {
-                _ = ex.InnerException;
                 return null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex.InnerException;
                 return null;
             }
         }

@@ -384,10 +384,10 @@ namespace selvovio
         private void ReportPhaseProgress(int done, int total, bool deletePhase, int overallBase, int overallRange)
         {
             if (total < 1) total = 1;
-            int pct = (int)(((double)done / (double)total) * 100);
+            int pct = (int)(((double)done / total) * 100);
             if (deletePhase) RaiseDeleteProgress(pct);
             else RaiseCopyProgress(pct);
-            int overall = overallBase + (int)(((double)done / (double)total) * overallRange);
+            int overall = overallBase + (int)(((double)done / total) * overallRange);
             RaiseOverallProgress(overall);
         }
 
@@ -664,7 +664,7 @@ namespace selvovio
 
             Action reportOverall = delegate
             {
-                double ratio = (double)doneSteps / (double)totalSteps;
+                double ratio = (double)doneSteps / totalSteps;
                 int value = baseOverall + (int)(ratio * overallRange);
                 if (value < baseOverall) value = baseOverall;
                 if (value > 100) value = 100;
@@ -702,7 +702,7 @@ namespace selvovio
 
                 deleteDone++;
                 doneSteps++;
-                int percent = (int)(((double)deleteDone / (double)deleteTotal) * 100);
+                int percent = (int)(((double)deleteDone / deleteTotal) * 100);
                 RaiseDeleteProgress(percent);
                 reportOverall();
             }
@@ -726,7 +726,7 @@ namespace selvovio
 
                 deleteDone++;
                 doneSteps++;
-                int percent = (int)(((double)deleteDone / (double)deleteTotal) * 100);
+                int percent = (int)(((double)deleteDone / deleteTotal) * 100);
                 RaiseDeleteProgress(percent);
                 reportOverall();
             }
@@ -755,7 +755,7 @@ namespace selvovio
                     {
                         copyDone++;
                         doneSteps++;
-                        int percent = (int)(((double)copyDone / (double)copyTotal) * 100);
+                        int percent = (int)(((double)copyDone / copyTotal) * 100);
                         RaiseCopyProgress(percent);
                         reportOverall();
                         continue;
@@ -779,7 +779,7 @@ namespace selvovio
 
                     copyDone++;
                     doneSteps++;
-                    int percent2 = (int)(((double)copyDone / (double)copyTotal) * 100);
+                    int percent2 = (int)(((double)copyDone / copyTotal) * 100);
                     RaiseCopyProgress(percent2);
                     reportOverall();
                 }
